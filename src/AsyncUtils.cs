@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace Galnefen
 {
-	public class AsyncUtils
+	public static class AsyncUtils
 	{
 		public static async Task WaitForSeconds(float seconds, MonoBehaviour context = null)
 		{
@@ -55,7 +55,7 @@ namespace Galnefen
 		/// <summary>
 		/// Halt exceptions end the task quietly; every other exception is logged.
 		/// </summary>
-		public static void HandleException(Exception e)
+		public static void HandleException(this Exception e)
 		{
 			if (e is AsyncHaltedException)
 			{

@@ -15,7 +15,6 @@ using UnityEngine.EventSystems;
 using System.Linq;
 using System.Collections.Generic;
 using System;
-using Galnefen.Serialization;
 using Galnefen.AssetManagement;
 
 namespace Galnefen

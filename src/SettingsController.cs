@@ -38,6 +38,8 @@ namespace Galnefen
             {
                 I = this;
                 DontDestroyOnLoad(gameObject);
+                state = new GalnefenSettingsState();
+                state.ResetToDefaults();
             }
         }
     }

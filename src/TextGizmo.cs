@@ -18,5 +18,7 @@ public class TextGizmo
 
 	public static void DrawText(string text, Vector3 position, int size = 16)
 	{
+		if (data == null) data = new List<TextData>();
+		data.Add(new TextData { text = text, size = size, position = position, color = Gizmos.color });
 	}
 }

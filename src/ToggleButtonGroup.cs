@@ -504,7 +504,7 @@ namespace Galnefen
 			}
 		}
 
-		public void LoseFocus(bool fireEvent = true)
+		public void LoseFocus(bool forceRaiseLoseFocus = true)
 		{
 			// The early return keeps onLoseFocus from firing twice for one loss.
 			if(!isFocused) return;
