@@ -4,6 +4,7 @@ namespace UnityEngine
     // Nothing is drawn in the stand-in.
     public static class Gizmos
     {
+        public static Color color = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 }

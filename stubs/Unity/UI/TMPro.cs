@@ -18,5 +18,12 @@ namespace TMPro
         public bool enableWordWrapping { get; set; } = true;
     }
 
-    public class TextMeshPro : TMP_Text { }
+    /// <summary>Text in the world (not on a canvas).</summary>
+    public class TextMeshPro : TMP_Text
+    {
+        public TMP_FontAsset font { get; set; }
+        public bool isOrthographic { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+    }
 }

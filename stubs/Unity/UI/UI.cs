@@ -28,9 +28,15 @@ namespace UnityEngine.UI
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
+        public class AnimationTriggers
+        {
+            public string normalTrigger = "Normal";
+        }
+
         public Navigation navigation = new Navigation { mode = Navigation.Mode.Automatic };
         public Transition transition = Transition.ColorTint;
         public bool interactable = true;
+        public AnimationTriggers animationTriggers = new AnimationTriggers();
 
         public virtual void Select()
         {
@@ -134,6 +140,18 @@ namespace UnityEngine.UI
 
         public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
 
+        public void SetAllTogglesOff(bool sendCallback = true)
+        {
+            bool oldAllowSwitchOff = allowSwitchOff;
+            allowSwitchOff = true;
+            foreach (var toggle in m_Toggles.ToArray())
+            {
+                if (sendCallback) toggle.isOn = false;
+                else toggle.SetIsOnWithoutNotify(false);
+            }
+            allowSwitchOff = oldAllowSwitchOff;
+        }
+
         public bool AnyTogglesOn() => m_Toggles.Exists(t => t.isOn);
 
         /// <summary>Turns every other toggle of the group off.</summary>
@@ -165,7 +183,7 @@ namespace UnityEngine.UI
 
         void Set(float input)
         {
-            float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
+            float v = Math.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
             if (m_WholeNumbers) v = Mathf.RoundToInt(v);
             if (m_Value == v) return;
             m_Value = v;
