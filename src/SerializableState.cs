@@ -74,6 +74,7 @@ namespace Galnefen
             if (field == null)
             {
                 Debug.LogError("Cannot find key '" + key + "' in " + type.Name);
+                return null;
             }
 
             return field.GetValue(this);
