@@ -50,7 +50,8 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => enabledFlag && !destroyed && gameObjectRef is not null && gameObjectRef.activeInHierarchy;
+        // As in Unity, true only once OnEnable has run (a component still waiting for it in an activation reads false).
+        public bool isActiveAndEnabled => on && !destroyed;
     }
 
     public class MonoBehaviour : Behaviour
