@@ -83,8 +83,13 @@ public static class Program
                     return;
                 }
                 var click = new PointerEventData(EventSystem.current);
-                if (target is Toggle toggle) toggle.OnPointerClick(click);
-                else if (target is UnityEngine.UI.Button button) button.OnPointerClick(click);
+                // Like the host's event system, an exception from a click handler is logged.
+                try
+                {
+                    if (target is Toggle toggle) toggle.OnPointerClick(click);
+                    else if (target is UnityEngine.UI.Button button) button.OnPointerClick(click);
+                }
+                catch (Exception e) { Debug.LogException(e); }
                 Settle();
                 break;
             case "frames":
@@ -130,7 +135,8 @@ public static class Program
 
     static void Show()
     {
-        Console.WriteLine("scene " + SceneManager.GetActiveScene().name + ", time scale " + Time.timeScale.ToString("0.##"));
+        Console.WriteLine("scene " + SceneManager.GetActiveScene().name + ", time scale " + Time.timeScale.ToString("0.##")
+            + ", screen " + Screen.width + "x" + Screen.height + " " + Screen.fullScreenMode + ", UI scale " + GalnefenCanvas.scaleFactor.ToString("0.##"));
         foreach (var screen in OnScreen())
         {
             var parts = new List<string>();

@@ -176,7 +176,7 @@ public static class Scenes
         var graphicsView = graphics.graphicsView;
         graphicsView.uiSlider = SliderOption(graphicsView.optionGroup, "UI scale", "uiScale", 0.5f, 2f);
         graphicsView.displayModeOption = ListOption(graphicsView.optionGroup, "Display mode", "displayMode", "Windowed", "Borderless", "Fullscreen");
-        graphicsView.resolutionOption = Option(graphicsView.optionGroup.gameObject, graphicsView.optionGroup, "Resolution", SettingsOptionView.ControlType.Custom, null, false);
+        graphicsView.resolutionOption = Option(graphicsView.optionGroup.gameObject, graphicsView.optionGroup, "Resolution", SettingsOptionView.ControlType.Custom, null, true);
         graphicsView.resolutionDropdown = Dropdown(graphicsView.resolutionOption);
 
         var gameplay = Category<SettingsCategoryController, SettingsCategoryView>(go, headers, "Gameplay", "gameplay");
@@ -248,18 +248,21 @@ public static class Scenes
         dropdown.textField = Text(dropdown.gameObject, "Label", "");
         var choices = Child(option.gameObject, "Choices").AddComponent<DropdownToggleButtonChoices>();
         choices.buttonGroup = Group(choices.gameObject, "Buttons", ToggleButtonGroup.Axis.Vertical);
-        choices.buttonPool = Pool(choices.buttonGroup);
+        var scroll = Child(choices.gameObject, "Scroll").AddComponent<ScrollRect>();
+        choices.buttonPool = Pool(choices.buttonGroup, scroll.gameObject);
+        scroll.content = choices.buttonPool.GetComponent<RectTransform>();
+        scroll.viewport = scroll.GetComponent<RectTransform>();
+        choices.scrollHelper = scroll.gameObject.AddComponent<ScrollToSelected>();
         choices.cancelButton = Child(choices.gameObject, "Close").AddComponent<UnityEngine.UI.Button>();
-        choices.scrollHelper = Child(choices.gameObject, "Scroll").AddComponent<ScrollToSelected>();
         choices.gameObject.SetActive(false);
         dropdown.choiceView = choices;
         return dropdown;
     }
 
     // A pool whose inactive template button belongs to the given group, so spawned buttons join it.
-    static PrefabPool Pool(ToggleButtonGroup group)
+    static PrefabPool Pool(ToggleButtonGroup group, GameObject parent = null)
     {
-        var pool = Child(group.gameObject, "Pool").AddComponent<PrefabPool>();
+        var pool = Child(parent ?? group.gameObject, "Pool").AddComponent<PrefabPool>();
         pool.prefab = Button(group, "Choice").gameObject;
         pool.prefab.SetActive(false);
         return pool;

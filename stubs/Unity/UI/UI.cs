@@ -95,6 +95,7 @@ namespace UnityEngine.UI
         void Set(bool value, bool notify)
         {
             if (m_IsOn == value) return;
+            bool was = m_IsOn;
             m_IsOn = value;
             // A group that may not be left empty keeps its last toggle on.
             if (m_Group != null && m_Group.isActiveAndEnabled && IsActive())
@@ -105,7 +106,7 @@ namespace UnityEngine.UI
                     m_Group.NotifyToggleOn(this, notify);
                 }
             }
-            if (notify) onValueChanged.Invoke(m_IsOn);
+            if (notify && m_IsOn != was) onValueChanged.Invoke(m_IsOn);
         }
 
         protected override void OnEnable()
