@@ -74,8 +74,8 @@ public static class Program
                 Settle();
                 break;
             case "click":
-                // The view opened last is on top.
-                Selectable target = OnScreen().AsEnumerable().Reverse().SelectMany(s => s.GetComponentsInChildren<Selectable>())
+                // Only the view on top (the one opened last) takes clicks.
+                Selectable target = OnScreen().LastOrDefault()?.GetComponentsInChildren<Selectable>()
                     .FirstOrDefault(s => s.IsActive() && (Same(s.name, rest) || Same(Label(s.transform), rest)));
                 if (target == null)
                 {
@@ -128,7 +128,8 @@ public static class Program
     {
         var screens = new List<MonoBehaviour>();
         screens.AddRange(Object.FindObjectsOfType<MainMenuView>());
-        screens.AddRange(Object.FindObjectsOfType<OpenCloseView>().Where(v => v.isOpen || v.isOpening));
+        screens.AddRange(Object.FindObjectsOfType<OpenCloseView>().Where(v => v.isOpen || v.isOpening)
+            .OrderBy(v => v.isOpening ? int.MaxValue : v.openedOnFrame));
         screens.AddRange(Object.FindObjectsOfType<ErrorDisplayView>());
         return screens.Where(s => s.gameObject.activeInHierarchy).ToList();
     }

@@ -1,5 +1,6 @@
 /*
- * Watches the log for errors and exceptions. The first one creates the error screen from its
+ * Watches the log for exceptions (logged errors are recoverable and are left to the log). The
+ * first one creates the error screen from its
  * prefab, as a child of this object, and shows that message and stack; later ones are left out so
  * the screen keeps the first cause. It survives scene loads and stops listening when destroyed.
  */
@@ -26,7 +27,7 @@ namespace Galnefen
 
         private void OnLogMessage(string condition, string stackTrace, LogType type)
         {
-            if ((type != LogType.Exception && type != LogType.Error) || shown)
+            if (type != LogType.Exception || shown)
             {
                 return;
             }
