@@ -134,9 +134,10 @@ namespace Galnefen
 			{
 				return;
 			}
-			// Replaces categoryState with a new object built from the snapshot, then pushes it to
-			// the view and to every standard option.
+			// Replaces categoryState with a new object built from the snapshot, puts it in the
+			// shared state under its key, then pushes it to the view and to every standard option.
 			categoryState = SerializableState.FromJson(savedState, savedType) as SettingsState;
+			settingsState.SetState(categoryKey, categoryState);
 			view.SetState(categoryState);
 			ShowCurrentSettings();
 		}
