@@ -145,7 +145,7 @@ public static class Program
             Console.WriteLine("  " + screen.name.Replace("(Clone)", "") + ": " + string.Join(" ", parts));
         }
         var focused = ToggleButtonGroup.GetFocusedGroup();
-        if (focused != null && focused.selectedToggle != null)
+        if (focused != null && focused.gameObject.activeInHierarchy && focused.selectedToggle != null)
             Console.WriteLine("  focus: " + Label(focused.selectedToggle.transform));
         foreach (var url in Application.openedURLs.Skip(shownUrls))
             Console.WriteLine("  opened URL: " + url);
