@@ -14,6 +14,7 @@ public class JobTests
     static void Boot()
     {
         EngineLoop.Reset();
+        GalnefenCanvas.scaleFactor = 1f;
         Scenes.Register();
         SceneManager.LoadScene(0);
         EngineLoop.Run(30);
@@ -174,5 +175,35 @@ public class JobTests
         Screen.SetSize(1080, 1920);
         EngineLoop.Step();
         Assert.True(Object.FindObjectsOfType<ErrorDisplayView>().Single().name == "Portrait");
+    }
+
+    [Fact]
+    public void TheCanvasScalesByScreenHeightAndTheGlobalFactor()
+    {
+        Boot();
+        var scaler = Object.FindObjectOfType<GalnefenCanvas>().canvasScaler;
+        Screen.SetSize(2560, 1440);
+        EngineLoop.Run(2);
+        Assert.Equal(0.75f, scaler.scaleFactor, 3);
+        GalnefenCanvas.scaleFactor = 2f;
+        Assert.Equal(1.5f, scaler.scaleFactor, 3);
+    }
+
+    [Fact]
+    public void StampsFloatUpFadeAndAreReusedOnceGone()
+    {
+        EngineLoop.Reset();
+        var info = new TextStampInfo();
+        TextStampManager.I.Stamp("+1", Color.white, Vector3.zero, info);
+        TextStampManager.I.Stamp("+2", Color.white, Vector3.zero, info);
+        var first = TextStampManager.I.GetComponentsInChildren<TextStamp>()[0];
+        EngineLoop.Run(30);
+        Assert.Equal(100f, first.transform.position.y, 1);
+
+        EngineLoop.Run(60);
+        Assert.False(first.isAlive);
+        TextStampManager.I.Stamp("+3", Color.white, Vector3.zero, info);
+        Assert.Equal("+3", first.text.text);
+        Assert.Equal(2, TextStampManager.I.GetComponentsInChildren<TextStamp>(true).Length);
     }
 }
