@@ -76,4 +76,15 @@ public class OwnClassTests
         }
         Assert.Equal(3f, total, 3);
     }
+
+    [Fact]
+    public void DrawTextRecordsTheLabelInTheGizmoColour()
+    {
+        TextGizmo.data = null;
+        Gizmos.color = new Color(1, 0, 0, 1);
+        TextGizmo.DrawText("spawn", new Vector3(1, 2, 3), 20);
+
+        var label = Assert.Single(TextGizmo.data);
+        Assert.Equal(("spawn", 20, new Vector3(1, 2, 3), new Color(1, 0, 0, 1)), (label.text, label.size, label.position, label.color));
+    }
 }
