@@ -1,7 +1,8 @@
 /*
  * Watches the log for exceptions (logged errors are recoverable and are left to the log). The
  * first one creates the error screen from its prefab, as a child of this object, and shows that
- * message and stack; later ones are left out so the screen keeps the first cause. It survives scene loads and stops listening when destroyed.
+ * message and stack; later ones are left out so the screen keeps the first cause. It survives
+ * scene loads and stops listening when destroyed.
  */
 using UnityEngine;
 
