@@ -186,6 +186,7 @@ public static class Scenes
 
         view.backButton = Button(headers, "Back");
         view.applyOptionGroup = Option(go, null, "Changes", SettingsOptionView.ControlType.Custom, null, true);
+        view.applyOptionGroup.transform.localPosition = new Vector3(0, -200, 0); // below the option rows
         view.applyChangesButton = Button(view.applyOptionGroup.group, "Apply");
         view.cancelChangesButton = Button(view.applyOptionGroup.group, "Cancel");
         view.applyDefaultsButton = Button(view.applyOptionGroup.group, "Defaults");

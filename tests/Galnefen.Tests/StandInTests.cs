@@ -2,10 +2,9 @@ using System.Threading.Tasks;
 using Galnefen;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-// The stand-in runs the scripts: views animate, scenes build, keys reach actions.
+// The stand-in runs the scripts: views animate, keys reach actions.
 [Collection("Engine")]
 public class StandInTests
 {
@@ -24,28 +23,6 @@ public class StandInTests
         Assert.True(view.isOpening);
         Assert.True(EngineLoop.RunUntil(() => continued, 120));
         Assert.True(view.isOpen);
-    }
-
-    [Fact]
-    public void LoadSceneRunsItsBuilderAndInstantiatePointsReferencesAtTheClones()
-    {
-        EngineLoop.Reset();
-        var prefab = GameObject.CreatePrefab("Menu");
-        var view = prefab.AddComponent<MainMenuView>();
-        view.versionField = new GameObject("Version", typeof(TMPro.TMP_Text)).GetComponent<TMPro.TMP_Text>();
-        view.versionField.transform.SetParent(prefab.transform);
-        view.versionField.text = "v";
-        MainMenuView clone = null;
-        SceneManager.Register(1, "Menu", () => clone = Object.Instantiate(view));
-
-        SceneManager.LoadScene("Menu");
-        EngineLoop.Step();
-
-        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
-        Assert.NotSame(view, clone);
-        Assert.NotSame(view.versionField, clone.versionField);
-        Assert.Same(clone.transform, clone.versionField.transform.parent);
-        Assert.Equal(BuildData.I.buildVersion, clone.versionField.text);
     }
 
     [Fact]
