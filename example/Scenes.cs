@@ -200,6 +200,7 @@ public static class Scenes
         controller.categoryKey = key;
         controller.headerToggle = Button(headers, name, ToggleButton.Behavior.Toggle);
         controller.view = Child(controller.gameObject, name + "View").AddComponent<TView>();
+        controller.view.focusGroupPriority = 10000; // above the pause menu (9999), below an alert (99999)
         controller.view.optionGroup = Group(controller.view.gameObject, "Options", ToggleButtonGroup.Axis.Vertical);
         controller.view.optionGroup.groupNavigation = new ToggleButtonGroupNavigation { selectOnUp = headers };
         return controller;
@@ -229,6 +230,7 @@ public static class Scenes
     {
         var option = Option(options.gameObject, options, name, SettingsOptionView.ControlType.FloatSlider, key, false);
         option.group.toggleBehavior = ToggleButtonGroup.ToggleBehavior.ToggleOnSelect;
+        option.group.onLoseFocusTurnOffAll = true; // the slider lets go when focus leaves it
         var slider = Child(option.group.gameObject, name + " slider").AddComponent<SliderToggleButton>();
         slider.group = option.group;
         slider.slider = Child(slider.gameObject, "Slider").AddComponent<Slider>();

@@ -83,6 +83,10 @@ public class JobTests
         Assert.False(GalnefenToolbox.I.isPaused);
 
         Key("escape");
+        Click("Settings");
+        Key("downArrow");
+        Assert.NotNull(ToggleButtonGroup.GetFocusedGroup().GetComponentInParent<SettingsMenuView>());
+        Click("Back");
         Click("Main menu");
         Assert.True(IsOpen<AlertMenuView>());
         Click("Yes");
@@ -140,6 +144,10 @@ public class JobTests
         Key("rightArrow");
         Assert.Equal(1.01f, GalnefenCanvas.scaleFactor, 3);
         Assert.True(Object.FindObjectOfType<SettingsMenuView>().currentCategory.isDirty);
+
+        Key("downArrow");
+        Key("rightArrow");
+        Assert.Equal(1.01f, GalnefenCanvas.scaleFactor, 3);
     }
 
     [Fact]
