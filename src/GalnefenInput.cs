@@ -183,8 +183,10 @@ namespace Galnefen
 			
 			private void OnPerformed(InputAction.CallbackContext context)
 			{
-				// Performed/Started can come in multiple events, ignore the 2nd and 3rd ones
-				if (isOn && !pendingStates.Contains (ActionState.Up)) return;
+				// Performed/Started can come in multiple events, ignore the 2nd and 3rd ones, also
+				// when they arrive before the Down they follow has been applied
+				ActionState lastState = pendingStates.Count > 0 ? pendingStates[pendingStates.Count - 1] : actionState;
+				if (lastState == ActionState.Down || lastState == ActionState.Repeat || lastState == ActionState.On) return;
 								
 				// A press that arrives while an Up is still queued is accepted, so a quick release
 				// and re-press yields Down after the Up instead of being dropped.
@@ -207,7 +209,7 @@ namespace Galnefen
 			/// s period: the Down frame queues On, and On holds until 0.45 s after the press. At
 			/// that point repeatCount reaches 1 and a Repeat is queued, and the frame after that
 			/// Repeat queues On again. An Up from OnCanceled is applied, then Off is queued for the
-			/// next frame.
+			/// next frame when no new Down waits behind it.
 			/// </summary>
 			public void Update()
 			{
@@ -241,9 +243,10 @@ namespace Galnefen
 						pendingStates.Add(ActionState.On);
 					}
 				}
-				else if (actionState == ActionState.Up)
+				else if (actionState == ActionState.Up && pendingStates.Count == 0)
 				{
-					// Up lasts one frame; Off follows on the next Update.
+					// Up lasts one frame; Off follows on the next Update unless a new press is
+					// already queued.
 					pendingStates.Add(ActionState.Off);
 				}
 			}
@@ -461,7 +464,7 @@ namespace Galnefen
 			// frame.
 			if (navScheme.isAxisNavigation)
 			{
-				return IsActionDown(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).x < 0;
+				return !string.IsNullOrEmpty(navScheme.navigateAxis) && IsActionDown(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).x < 0;
 			}
 			else
 			{
@@ -477,7 +480,7 @@ namespace Galnefen
 			
 			if (navScheme.isAxisNavigation)
 			{
-				return IsActionDown(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).x > 0;
+				return !string.IsNullOrEmpty(navScheme.navigateAxis) && IsActionDown(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).x > 0;
 			}
 			else
 			{
@@ -493,7 +496,7 @@ namespace Galnefen
 			
 			if (navScheme.isAxisNavigation)
 			{
-				return IsActionDown(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).y > 0;
+				return !string.IsNullOrEmpty(navScheme.navigateAxis) && IsActionDown(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).y > 0;
 			}
 			else
 			{
@@ -509,7 +512,7 @@ namespace Galnefen
 			
 			if (navScheme.isAxisNavigation)
 			{
-				return IsActionDown(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).y < 0;
+				return !string.IsNullOrEmpty(navScheme.navigateAxis) && IsActionDown(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).y < 0;
 			}
 			else
 			{
@@ -528,7 +531,7 @@ namespace Galnefen
 			{
 				// IsActionRepeating is also true on the press frame, so a caller polling this gets
 				// one step on the press and then one step per Repeat frame.
-				return IsActionRepeating(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).x < 0;
+				return !string.IsNullOrEmpty(navScheme.navigateAxis) && IsActionRepeating(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).x < 0;
 			}
 			else
 			{
@@ -544,7 +547,7 @@ namespace Galnefen
 			
 			if (navScheme.isAxisNavigation)
 			{
-				return IsActionRepeating(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).x > 0;
+				return !string.IsNullOrEmpty(navScheme.navigateAxis) && IsActionRepeating(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).x > 0;
 			}
 			else
 			{
@@ -560,7 +563,7 @@ namespace Galnefen
 			
 			if (navScheme.isAxisNavigation)
 			{
-				return IsActionRepeating(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).y > 0;
+				return !string.IsNullOrEmpty(navScheme.navigateAxis) && IsActionRepeating(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).y > 0;
 			}
 			else
 			{
@@ -576,7 +579,7 @@ namespace Galnefen
 			
 			if (navScheme.isAxisNavigation)
 			{
-				return IsActionRepeating(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).y < 0;
+				return !string.IsNullOrEmpty(navScheme.navigateAxis) && IsActionRepeating(navScheme.navigateAxis) && GetActionVector(navScheme.navigateAxis).y < 0;
 			}
 			else
 			{

@@ -40,6 +40,11 @@ public class ScrollToSelected : MonoBehaviour
         rectTransform = GetComponent<RectTransform>();
         contentRectTransform = scrollRect.content;
     }
+    void OnDisable()
+    {
+        // A scroll cut off by deactivation hands dragging back to the ScrollRect.
+        scrollRect.enabled = true;
+    }
     void Update()
     {
         if (autoScrollToSelected == true)
@@ -123,7 +128,7 @@ public class ScrollToSelected : MonoBehaviour
         }
 
         // This is reached only when the loop completes; a cancelled coroutine leaves re-enabling
-        // to the newer one.
+        // to the newer one, or to OnDisable.
         scrollRect.enabled = true;
     }
 

@@ -42,9 +42,9 @@ namespace Galnefen
 
         void Signal(Animator animator, int layerIndex)
         {
-            // SendMessage with only a method name uses RequireReceiver, so the call logs an error
-            // if no component has that method.
-            animator.gameObject.SendMessage(signal);
+            // With RequireReceiver, the default, the call logs an error if no component has that
+            // method.
+            animator.gameObject.SendMessage(signal, sendOptions);
             signaled = true;
         }
     }

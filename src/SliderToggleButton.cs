@@ -253,7 +253,8 @@ namespace Galnefen
     private int GetSliderIntValue(float floatValue)
     {
       float roundSlider = Mathf.Pow(10f, decimalPlaces);
-      return (int)(floatValue * roundSlider);
+      // Through decimal, so 0.29 gives 29 and not the 28 that float error would truncate to.
+      return (int)((decimal)floatValue * (decimal)roundSlider);
     }
 
 

@@ -55,9 +55,11 @@ namespace Galnefen
           {
             Debug.LogError( name + " is set to use an animator, but none is present!", this);
           }
-
-          // Sets the starting animator state to match isOn at enable.
-          animator.SetBool(animatorBool, isOn);
+          else
+          {
+            // Sets the starting animator state to match isOn at enable.
+            animator.SetBool(animatorBool, isOn);
+          }
         }
       }
     }
@@ -81,7 +83,7 @@ namespace Galnefen
         return;
       }
 
-      if(useAnimator)
+      if(useAnimator && animator != null)
       {
         animator.SetBool(animatorBool, toggleOn);
       }
@@ -111,7 +113,7 @@ namespace Galnefen
       }
       else
       {
-        if(useAnimator)
+        if(useAnimator && animator != null)
         {
           // Firing the normal trigger returns the animation to its resting state when the toggle
           // turns off.

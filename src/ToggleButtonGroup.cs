@@ -121,7 +121,7 @@ namespace Galnefen
 				/// </summary>
 				public bool IsCloser(float dist, float delta)
 				{
-					if (delta < this.delta) return true;
+					if (delta < this.delta && !Mathf.Approximately(delta, this.delta)) return true;
 					// Offsets that differ only by float noise count as equal, so the distance
 					// decides between them.
 					if (!Mathf.Approximately(delta, this.delta))
@@ -622,12 +622,12 @@ namespace Galnefen
 				newIndex += dir;
 				if (dir < 0 && newIndex < 0)
 				{
-					if(!wrapSelection) return selectedIndex;
+					if(!wrapSelection || !allowWrap) return selectedIndex;
 					return sortedToggles.Count - 1;
 				}
 				else if (dir > 0 && newIndex >= sortedToggles.Count)
 				{
-					if(!wrapSelection) return selectedIndex;
+					if(!wrapSelection || !allowWrap) return selectedIndex;
 					return 0;
 				}
 			}

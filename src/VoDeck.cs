@@ -34,6 +34,8 @@ public class VoDeck<T>
         {
             return default(T);
         }
+        // A Remove can leave the read index at the end; reshuffle then, as after the last card.
+        if (index >= deck.Count) Shuffle();
         // Draw a card.
         T item = deck[index];
         index++;
@@ -79,8 +81,12 @@ public class VoDeck<T>
     {
         for (int i = 0; i < amnt; i++)
         {
-            // Inserts only into items; the deck that Draw reads is unchanged.
+            // The copies go in at the read index, so the next Draws deal them.
             items.Insert(0, item);
+            for (int j = 0; j < randomness; j++)
+            {
+                deck.Insert(index, item);
+            }
         }
     }
 
@@ -115,8 +121,8 @@ public class VoDeck<T>
         {
             count--;
             // Picks j from the positions 0 through count that are still unshuffled, then swaps it
-            // into position count.
-            int j = (int)Mathf.Floor(UnityEngine.Random.value * (count + 1));
+            // into position count; a random value of exactly 1 still gives count.
+            int j = Mathf.Min((int)Mathf.Floor(UnityEngine.Random.value * (count + 1)), count);
             T innerValue = deck[count];
             T temp = deck[j];
             deck[count] = temp;
@@ -127,7 +133,10 @@ public class VoDeck<T>
 
     public void PutBackAtBottom(T item)
     {
-        // Moves the first copy of item to the end of deck; index is left as it is.
+        // Moves the first copy of item to the end of deck; as in Remove, index steps back when that
+        // copy sat before it.
+        int at = deck.IndexOf(item);
+        if (at != -1 && at < index) index--;
         deck.Remove(item);
         deck.Add(item);
     }

@@ -69,14 +69,14 @@ namespace Galnefen.GameDesign.Resources
 
 		public void SetAmount(int newAmount)
 		{
-			// The test compares the requested value, but the clamped result can still equal the
-			// current amount. For example, at 10/10, SetAmount(12) keeps 10 yet raises
-			// onChangeAmount with changeAmount 0, and also onBecomeMax.
+			// The first test compares the requested value and the second the clamped result, so at
+			// 10/10, SetAmount(12) keeps 10 and raises nothing.
 			if (amount == newAmount) return;
 
 			ResourceChangeRecord record = new ResourceChangeRecord(this, amount);
 			record.resultAmount = newAmount;
 			record.CalculateChangeAmount();
+			if (record.changeAmount == 0) return;
 			
 			amount = record.resultAmount;
 
@@ -217,14 +217,15 @@ namespace Galnefen.GameDesign.Resources
 
 		public void GainMax(int addAmount, ResourceMaxBehaviour changeBehaviour = ResourceMaxBehaviour.NoChange)
 		{
-			// From an unbounded max of -1, GainMax(5) gives a max of 4.
+			// An unbounded resource stays unbounded.
+			if (!hasMax) return;
 			SetMax(max + addAmount, changeBehaviour);
 		}
 
 		public void LoseMax(int loseAmount, ResourceMaxBehaviour changeBehaviour = ResourceMaxBehaviour.NoChange)
 		{
-			// Floors at 0, so LoseMax on an unbounded resource sets a max of 0 instead of keeping
-			// it unbounded.
+			// Floors at 0; an unbounded resource stays unbounded.
+			if (!hasMax) return;
 			int newMax = Mathf.Max(max - loseAmount, 0);
 			SetMax(newMax, changeBehaviour);
 		}
@@ -239,14 +240,14 @@ namespace Galnefen.GameDesign.Resources
 			switch (changeBehaviour)
 			{
 				case ResourceMaxBehaviour.NoChange:
-					if (amount > max && !canGoPastMax)
+					if (hasMax && amount > max && !canGoPastMax)
 					{
 						SetAmount(max);
 					}
 					break;
 
 				case ResourceMaxBehaviour.FillToMax:
-					SetAmount(max);
+					if (hasMax) SetAmount(max);
 					break;
 
 				case ResourceMaxBehaviour.GainDifference:
@@ -256,7 +257,7 @@ namespace Galnefen.GameDesign.Resources
 					{
 						Gain(changeAmount);
 					}
-					else if (amount > max && !canGoPastMax)
+					else if (hasMax && amount > max && !canGoPastMax)
 					{
 						SetAmount(max);
 					}
@@ -271,9 +272,9 @@ namespace Galnefen.GameDesign.Resources
 
 		public void FillToMax()
 		{
-			// A resource already beyond max with canGoPastMax is left as it is rather than pulled
-			// down.
-			if (canGoPastMax == true && amount > max) return;
+			// A resource already beyond max with canGoPastMax, or one without a max, is left as it
+			// is.
+			if (!hasMax || canGoPastMax == true && amount > max) return;
 
 			SetAmount(max);
 		}

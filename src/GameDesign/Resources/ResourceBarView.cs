@@ -117,8 +117,9 @@ namespace Galnefen.GameDesign.Resources
 
 		public override void Flash()
 		{
-			// Start and end are equal, so only the flash gradient plays on the images.
-			StartCoroutine(AnimateChangeCo(percent, percent, flashAnimation));
+			// Ends at the resource's fraction, so a gain or loss animation that this one cuts off
+			// still lands there; otherwise only the flash gradient plays on the images.
+			StartCoroutine(AnimateChangeCo(percent, resource != null ? resource.percent : percent, flashAnimation));
 		}
 
 		public override void SetResource(Resource resource)
@@ -129,7 +130,8 @@ namespace Galnefen.GameDesign.Resources
 
 			this.resource = resource;
 
-			StartListening();
+			// A disabled view starts listening in OnEnable.
+			if (isActiveAndEnabled) StartListening();
 
 			UpdateInstant();
 
