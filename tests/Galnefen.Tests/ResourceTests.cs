@@ -130,5 +130,9 @@ public class ResourceTests
         Assert.Equal((12, 15), (r.amount, r.max));
         r.LoseMax(20);
         Assert.Equal((0, 0), (r.amount, r.max));
+
+        var unbounded = new Resource(5, 10);
+        unbounded.SetMax(-1);
+        Assert.Equal((5, -1), (unbounded.amount, unbounded.max));
     }
 }

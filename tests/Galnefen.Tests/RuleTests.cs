@@ -53,6 +53,23 @@ public class RuleTests
     }
 
     [Fact]
+    public void PuttingBackAddingToTheTopAndRemovingKeepTheDealInOrder()
+    {
+        var deck = new VoDeck<string>();
+        deck.AddRange(new List<string> { "a", "b", "c", "d" });
+        Assert.Equal("a", deck.Draw());
+
+        deck.PutBackAtBottom("a");
+        Assert.Equal("b", deck.Draw());
+        deck.AddToTop("x");
+        Assert.Equal("x", deck.Draw());
+        Assert.Equal(new[] { "c", "d" }, new[] { deck.Draw(), deck.Draw() });
+
+        deck.Remove("a");
+        Assert.Contains(deck.Draw(), new[] { "b", "x", "c", "d" });
+    }
+
+    [Fact]
     public void EqualHashVectorsAreOneDictionaryKeyAndDifferentOnesAreTwo()
     {
         var keys = new Dictionary<HashVector, int>();
@@ -101,6 +118,16 @@ public class RuleTests
         Assert.Same(toggles[2], group.selectedToggle);
         Tap("downArrow");
         Assert.Same(toggles[0], group.selectedToggle);
+
+        // Held past the last active toggle, the selection stays; only a fresh press wraps.
+        toggles[2].gameObject.SetActive(false);
+        Keyboard.current.Press("downArrow");
+        EngineLoop.Step();
+        for (int i = 0; i < 40; i++)
+        {
+            EngineLoop.Step();
+            Assert.Same(toggles[1], group.selectedToggle);
+        }
     }
 
     [Fact]
@@ -163,6 +190,29 @@ public class RuleTests
         Assert.True(input.IsActionUp("UI/Left"));
         EngineLoop.Step();
         Assert.False(input.IsActionUp("UI/Left"));
+
+        // Released and pressed again between two frames: Up, then Down, then held On.
+        Keyboard.current.Press("leftArrow");
+        EngineLoop.Run(2);
+        Keyboard.current.Release("leftArrow");
+        Keyboard.current.Press("leftArrow");
+        EngineLoop.Step();
+        Assert.True(input.IsActionUp("UI/Left"));
+        EngineLoop.Step();
+        Assert.True(input.IsActionDown("UI/Left"));
+        EngineLoop.Step();
+        Assert.True(input.IsActionOn("UI/Left"));
+
+        // A stick moved twice before a frame is one press: one Down frame.
+        input.GetComponent<PlayerInput>().actions.AddAction("UI/Move", "<Gamepad>/leftStick");
+        InputSystem.AddDevice<Gamepad>();
+        input.StartProcessingAction(input.GetAction("UI/Move"));
+        Gamepad.current.Set("leftStick", new Vector2(0.5f, 0f));
+        Gamepad.current.Set("leftStick", new Vector2(0.9f, 0f));
+        EngineLoop.Step();
+        Assert.True(input.IsActionDown("UI/Move"));
+        EngineLoop.Step();
+        Assert.False(input.IsActionDown("UI/Move"));
     }
 
     [Fact]

@@ -41,6 +41,36 @@ public class ViewTests
     }
 
     [Fact]
+    public void AScrollMovesTowardTheChildAndADeactivationMidwayGivesDraggingBack()
+    {
+        EngineLoop.Reset();
+        var go = new GameObject("Scroll", typeof(RectTransform));
+        go.SetActive(false);
+        var view = go.GetComponent<RectTransform>();
+        view.sizeDelta = new Vector2(100, 300);
+        var scroll = go.AddComponent<ScrollRect>();
+        scroll.viewport = view;
+        scroll.content = new GameObject("Content", typeof(RectTransform)).GetComponent<RectTransform>();
+        scroll.content.SetParent(view);
+        scroll.content.sizeDelta = new Vector2(100, 800);
+        var item = new GameObject("Item", typeof(RectTransform)).GetComponent<RectTransform>();
+        item.SetParent(scroll.content);
+        item.sizeDelta = new Vector2(100, 100);
+        item.anchoredPosition = new Vector2(0, -500);
+        var scroller = go.AddComponent<ScrollToSelected>();
+        go.SetActive(true);
+
+        scroller.ScrollTo(item);
+        EngineLoop.Run(5);
+        Assert.InRange(scroll.verticalNormalizedPosition, 0.4f, 0.99f);
+        Assert.False(scroll.enabled);
+
+        go.SetActive(false);
+        go.SetActive(true);
+        Assert.True(scroll.enabled);
+    }
+
+    [Fact]
     public void ABarFillsTowardTheNewAmountOverFramesAndItsLabelShowsCommas()
     {
         EngineLoop.Reset();
@@ -65,6 +95,22 @@ public class ViewTests
         Assert.InRange(bar.percent, 0.0001f, 0.74f);
         EngineLoop.Run(60);
         Assert.Equal(0.75f, bar.percent, 3);
+
+        // A flash cutting off a gain still ends at the resource's fraction.
+        bar.flashAnimation = bar.gainAnimation;
+        r.Gain(500);
+        EngineLoop.Run(10);
+        bar.Flash();
+        EngineLoop.Run(70);
+        Assert.Equal(1f, bar.percent, 3);
+
+        // A resource set while the bar is disabled is listened to once, from the enable.
+        bar.gameObject.SetActive(false);
+        var r2 = new Resource(5, 10);
+        bar.SetResource(r2);
+        bar.gameObject.SetActive(true);
+        Assert.Single(r2.onGain.GetInvocationList(), d => d.Target == bar);
+        Assert.Equal(0.5f, bar.percent, 3);
     }
 
     [Fact]
