@@ -258,12 +258,12 @@ namespace Galnefen
                 {
                     if (hasMouse)
                     {
-                        SetPrimaryInputToMouse((Mouse)Mouse.current);
+                        SetPrimaryInputToMouse(Mouse.current);
                         return;
                     }
                     else if (hasPen)
                     {
-                        SetPrimaryInputToPen((Pen)Pen.current);
+                        SetPrimaryInputToPen(Pen.current);
                         return;
                     }
                 }

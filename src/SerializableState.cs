@@ -171,9 +171,7 @@ namespace Galnefen
 
             try
             {
-                var fromJsonValue = JsonUtility.FromJson<T>(fromJson);
-
-                return fromJsonValue;
+                return JsonUtility.FromJson<T>(fromJson);
             }
             catch (Exception e)
             {

@@ -871,11 +871,10 @@ namespace Galnefen
 					float delta = Mathf.Abs(otherCenter.y - toggleCenter.y);
 					
 					float ADist = Mathf.Abs(dist);
-					float ADelta = Mathf.Abs(otherCenter.y - toggleCenter.y);
 					
 					// Overlapping centres are logged, and the strict comparisons below record
 					// neither toggle as the other's neighbour.
-					if (ADist == 0 && ADelta == 0)
+					if (ADist == 0 && delta == 0)
 					{
 						UnityEngine.Debug.LogError("Trying to build grid with overlapping toggles: " + sortedToggles[i].name + " / " + sortedToggles[j].name);
 					}

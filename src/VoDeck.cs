@@ -124,8 +124,7 @@ public class VoDeck<T>
             // into position count; a random value of exactly 1 still gives count.
             int j = Mathf.Min((int)Mathf.Floor(UnityEngine.Random.value * (count + 1)), count);
             T innerValue = deck[count];
-            T temp = deck[j];
-            deck[count] = temp;
+            deck[count] = deck[j];
             deck[j] = innerValue;
         }
         index = 0;

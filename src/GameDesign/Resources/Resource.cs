@@ -29,7 +29,7 @@ namespace Galnefen.GameDesign.Resources
 		/// <summary>
 		/// Only meaningful when max is above 0.
 		/// </summary>
-		public float percent => (float)amount / (float)max;
+		public float percent => (float)amount / max;
 
 		/// <summary>
 		/// Raised by Gain whenever the amount was 0 before it, so it can fire many times; SetAmount
@@ -177,8 +177,6 @@ namespace Galnefen.GameDesign.Resources
 				}
 				return false;
 			}
-
-			bool wasEmpty = amount == 0;
 
 			// Set amount
 			amount = record.resultAmount;
