@@ -13,20 +13,20 @@ namespace Galnefen
 			get
 			{
 				// Loads the asset on every access rather than caching it.
-				BuildData d = Resources.Load<BuildData>("BuildData");
-				if (d == null)
+				BuildData data = Resources.Load<BuildData>("BuildData");
+				if (data == null)
 				{
-					d = CreateInstance<BuildData>();
+					data = CreateInstance<BuildData>();
 					if (Application.isEditor)
 					{
-						d.buildVersion = "Running-In-Editor";
+						data.buildVersion = "Running-In-Editor";
 					}
 					else
 					{
-						d.buildVersion = "Failed-To-Load-Version";
+						data.buildVersion = "Failed-To-Load-Version";
 					}
 				}
-				return d;
+				return data;
 			}
 		}
 

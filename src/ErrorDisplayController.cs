@@ -71,10 +71,10 @@ namespace Galnefen
 
         public void ShowError(string fullErrorLog, string stack)
         {
-            StringBuilder b = new StringBuilder();
-            b.AppendLine(fullErrorLog);
-            b.AppendLine(stack);
-            fullError = b.ToString();
+            StringBuilder builder = new StringBuilder();
+            builder.AppendLine(fullErrorLog);
+            builder.AppendLine(stack);
+            fullError = builder.ToString();
 
             foreach (var view in views)
                 view.ShowError(BuildData.I.buildVersion, fullError);
@@ -85,24 +85,24 @@ namespace Galnefen
             // Builds a mailto URI whose subject holds the product name and build version and whose
             // body holds a prompt for the user followed by the stored error text; each part is
             // percent-escaped before OpenURL hands the URI to the system.
-            StringBuilder info = new StringBuilder();
-            info.Append("mailto:bugs@game-studio.example");
-            info.Append("?subject=");
-            info.Append(System.Uri.EscapeUriString(Application.productName + " Crash (" + BuildData.I.buildVersion + ")"));
-            info.Append("&body=");
-            info.Append(System.Uri.EscapeUriString("Please describe what you were doing when the crash occurred:\n\n\n\nDebug Output:\n"));
-            info.Append(System.Uri.EscapeUriString(fullError));
-            Application.OpenURL(info.ToString());
+            StringBuilder mailto = new StringBuilder();
+            mailto.Append("mailto:bugs@game-studio.example");
+            mailto.Append("?subject=");
+            mailto.Append(System.Uri.EscapeUriString(Application.productName + " Crash (" + BuildData.I.buildVersion + ")"));
+            mailto.Append("&body=");
+            mailto.Append(System.Uri.EscapeUriString("Please describe what you were doing when the crash occurred:\n\n\n\nDebug Output:\n"));
+            mailto.Append(System.Uri.EscapeUriString(fullError));
+            Application.OpenURL(mailto.ToString());
         }
 
         private void OnCopyStack()
         {
-            StringBuilder b = new StringBuilder();
-            b.AppendLine(BuildData.I.buildVersion);
-            b.AppendLine(fullError);
+            StringBuilder builder = new StringBuilder();
+            builder.AppendLine(BuildData.I.buildVersion);
+            builder.AppendLine(fullError);
             // Places the build version line followed by the stored error text on the system
             // clipboard.
-            GUIUtility.systemCopyBuffer = b.ToString();
+            GUIUtility.systemCopyBuffer = builder.ToString();
         }
 
         private void OnQuit()

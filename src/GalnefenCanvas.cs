@@ -127,15 +127,15 @@ namespace Galnefen
 
             // One pointer event is built for the current EventSystem and reused for every canvas
             // tested.
-            var spcPoint = new PointerEventData(EventSystem.current);
-            spcPoint.position = screenPos;
+            var pointerData = new PointerEventData(EventSystem.current);
+            pointerData.position = screenPos;
             foreach (var canvas in allCanvases)
             {
                 // Canvases that let pointers through are skipped, so only blocking canvases count
                 // as covering the point.
                 if (!canvas.blockPointers) continue;
                 var results = new List<RaycastResult>();
-                canvas.raycaster.Raycast(spcPoint, results);
+                canvas.raycaster.Raycast(pointerData, results);
                 // Returns at the first blocking canvas with any hit; the order of the list does
                 // not matter, because only a yes or no is needed.
                 if (results.Count > 0) return true;

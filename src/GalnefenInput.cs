@@ -121,7 +121,7 @@ namespace Galnefen
 		{
 			public	InputAction				action					{ get; private set; }
 			public	float					repeatDelay             { get; private set; }
-			public	float					repeatRate              { get; private set; }
+			public	float					repeatPeriod            { get; private set; }
 			
 			public  enum ActionState
 			{
@@ -146,7 +146,7 @@ namespace Galnefen
 			/// <summary>
 			/// Number of Repeat states already queued for the current press.
 			/// </summary>
-			public	int						atRepeat                { get; private set; }
+			public	int						queuedRepeats           { get; private set; }
 			
 			public	ActionState				actionState				{ get; private set; }
 			
@@ -167,8 +167,8 @@ namespace Galnefen
 			{
 				this.action = action;
 				this.repeatDelay = repeatDelay;
-				// Stored as seconds between repeats, not as a rate.
-				this.repeatRate = 1f / repeatRate;
+				// Stored as seconds between repeats.
+				this.repeatPeriod = 1f / repeatRate;
 				
 				action.performed += OnPerformed;
 				action.canceled += OnCanceled;
@@ -195,7 +195,7 @@ namespace Galnefen
 				// Resetting the repeat bookkeeping here makes repeats count from this press.
 				startTime = context.time;
 				lifeTime = 0;
-				atRepeat = 0;
+				queuedRepeats = 0;
 			}
 			
 			private void OnCanceled(InputAction.CallbackContext context)
@@ -225,16 +225,16 @@ namespace Galnefen
 					// Floor of the time past the delay divided by the period, clamped at 0; e.g.
 					// 0.28 s past the delay with a 0.1 s period gives 2, which queues two Repeats
 					// that play out over two frames.
-					int repeatCount = (int)Mathf.Max(Mathf.Floor((float)(lifeTime / repeatRate)), 0f);
+					int repeatCount = (int)Mathf.Max(Mathf.Floor((float)(lifeTime / repeatPeriod)), 0f);
 
-					if (repeatCount > atRepeat)
+					if (repeatCount > queuedRepeats)
 					{
-						for (int i = atRepeat; i < repeatCount; i++)
+						for (int i = queuedRepeats; i < repeatCount; i++)
 						{
 							pendingStates.Add(ActionState.Repeat);
 						}
 
-						atRepeat = repeatCount;
+						queuedRepeats = repeatCount;
 					}
 					else if (pendingStates.Count == 0 && actionState != ActionState.On)
 					{
@@ -1003,11 +1003,11 @@ namespace Galnefen
 
 			// Experimentally determined thresholds
 			float minMagnitude				= 0.02f;
-			float m							= 1.739f;
-			float expectedMagnitude			= (magnitude * m) + 0.1f;
+			float speedPerMagnitude			= 1.739f;
+			float requiredSpeed				= (magnitude * speedPerMagnitude) + 0.1f;
 
 			
-			return magnitude >= minMagnitude && speed >= expectedMagnitude;
+			return magnitude >= minMagnitude && speed >= requiredSpeed;
 		}
 		
 		/// <summary>

@@ -183,13 +183,13 @@ public class ScrollToSelected : MonoBehaviour
         if (shouldUpdate == true)
         {
             //Normalize between 0 and 1
-            float verticalNormalizedPosition = PositionToNormalized(toPos, contentHeightDifference);
+            float goalNormalizedPosition = PositionToNormalized(toPos, contentHeightDifference);
 
             //Apply change
-            scrollRect.verticalNormalizedPosition = Mathf.Lerp(scrollRect.verticalNormalizedPosition, verticalNormalizedPosition, snapToGoal ? 10000f : scrollSpeed * Time.deltaTime);
+            scrollRect.verticalNormalizedPosition = Mathf.Lerp(scrollRect.verticalNormalizedPosition, goalNormalizedPosition, snapToGoal ? 10000f : scrollSpeed * Time.deltaTime);
 
             //Figure out how far we moved this step
-            deltaPos = verticalNormalizedPosition - scrollRect.verticalNormalizedPosition;
+            deltaPos = goalNormalizedPosition - scrollRect.verticalNormalizedPosition;
 
         }
 

@@ -59,12 +59,12 @@ namespace Galnefen
         /// </summary>
         public object GetValue(string key)
         {
-            SerializableState subDict;
+            SerializableState childState;
             string subKey;
 
-            if (DoesKeyReferenceChildState(key, out subDict, out subKey))
+            if (DoesKeyReferenceChildState(key, out childState, out subKey))
             {
-                return subDict.GetValue(subKey);
+                return childState.GetValue(subKey);
             }
 
             Type type = GetType();
@@ -162,16 +162,16 @@ namespace Galnefen
         /// A null or empty string returns a new default instance. A parse failure is logged and
         /// returns null.
         /// </summary>
-        public static T FromJson<T>(string fromJson) where T : SerializableState, new()
+        public static T FromJson<T>(string json) where T : SerializableState, new()
         {
-            if (string.IsNullOrEmpty(fromJson))
+            if (string.IsNullOrEmpty(json))
             {
                 return new T();
             }
 
             try
             {
-                return JsonUtility.FromJson<T>(fromJson);
+                return JsonUtility.FromJson<T>(json);
             }
             catch (Exception e)
             {
@@ -184,23 +184,23 @@ namespace Galnefen
         /// The key splits at its first dot: "stats.level" gives child "stats" and subKey "level".
         /// The child is fetched through GetState, so that field has to hold a SerializableState.
         /// </summary>
-        bool DoesKeyReferenceChildState(string key, out SerializableState subDict, out string subKey)
+        bool DoesKeyReferenceChildState(string key, out SerializableState childState, out string subKey)
         {
             int index = key.IndexOf('.');
 
             if (index == -1)
             {
-                subDict = null;
+                childState = null;
                 subKey = null;
                 return false;
             }
 
-            string subDictName = "";
+            string childStateName = "";
             subKey = "";
 
             try
             {
-                subDictName = key.Substring(0, index);
+                childStateName = key.Substring(0, index);
                 subKey = key.Substring(index + 1);
             }
             catch
@@ -208,7 +208,7 @@ namespace Galnefen
                 Debug.LogError("SaveDictionary: Cannot parse dictionary string '" + key + "'");
             }
 
-            subDict = GetState(subDictName);
+            childState = GetState(childStateName);
 
             return true;
         }

@@ -244,17 +244,17 @@ namespace Galnefen
     // convert a "raw" slider value to a value based on the configured decimal places
     private float GetRoundedFloatValue(int sliderValue)
     {
-      float roundSlider = Mathf.Pow(10f, decimalPlaces);
-      return sliderValue / roundSlider;
+      float scale = Mathf.Pow(10f, decimalPlaces);
+      return sliderValue / scale;
     }
 
 
     // convert a value (based on decimal places) to a "raw" slider value
     private int GetSliderIntValue(float floatValue)
     {
-      float roundSlider = Mathf.Pow(10f, decimalPlaces);
+      float scale = Mathf.Pow(10f, decimalPlaces);
       // Through decimal, so 0.29 gives 29 and not the 28 that float error would truncate to.
-      return (int)((decimal)floatValue * (decimal)roundSlider);
+      return (int)((decimal)floatValue * (decimal)scale);
     }
 
 

@@ -61,15 +61,15 @@ namespace Galnefen
 
             // TextMeshPro is added with TextStamp because the TextStamp.text property fetches it
             // with GetComponent.
-            var result = new GameObject("Stamp", typeof(TextStamp), typeof(TextMeshPro));
-            stamp = result.GetComponent(typeof(TextStamp)) as TextStamp;
+            var stampObject = new GameObject("Stamp", typeof(TextStamp), typeof(TextMeshPro));
+            stamp = stampObject.GetComponent(typeof(TextStamp)) as TextStamp;
             stamps.Add(stamp);
 
             stamp.text.alignment = TextAlignmentOptions.Center;
             stamp.text.enableWordWrapping = false;
 
             // Stamps are parented to the manager so they share its DontDestroyOnLoad lifetime.
-            result.transform.SetParent(transform);
+            stampObject.transform.SetParent(transform);
 
             return stamp;
         }

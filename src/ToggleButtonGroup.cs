@@ -282,7 +282,6 @@ namespace Galnefen
 				else if (axis == Axis.Horizontal || axis == Axis.Vertical)
 				{
 					bool selectNext = false;
-					bool selectNextDown = false;
 					bool selectNextRepeating = false;
 					bool selectPrev = false;
 					bool selectPrevRepeating = false;
@@ -292,7 +291,7 @@ namespace Galnefen
 						// In a row, right and left step through the toggles, while up and down
 						// hand focus to the neighbour group.
 						selectNext = GalnefenInput.I.IsRightButtonDown(navScheme);
-						selectNextDown = GalnefenInput.I.IsRightButtonRepeating(navScheme);
+						selectNextRepeating = GalnefenInput.I.IsRightButtonRepeating(navScheme);
 						
 						selectPrev = GalnefenInput.I.IsLeftButtonDown(navScheme);
 						selectPrevRepeating = GalnefenInput.I.IsLeftButtonRepeating(navScheme);
@@ -314,7 +313,7 @@ namespace Galnefen
 					{
 						// In a column the roles swap: down and up step, left and right hand off.
 						selectNext = GalnefenInput.I.IsDownButtonDown(navScheme);
-						selectNextDown = GalnefenInput.I.IsDownButtonRepeating(navScheme);
+						selectNextRepeating = GalnefenInput.I.IsDownButtonRepeating(navScheme);
 						
 						selectPrev = GalnefenInput.I.IsUpButtonDown(navScheme);
 						selectPrevRepeating = GalnefenInput.I.IsUpButtonRepeating(navScheme);
@@ -333,7 +332,7 @@ namespace Galnefen
 						}
 					}
 
-					if (selectNext || (selectNextDown && !navUsed))
+					if (selectNext || (selectNextRepeating && !navUsed))
 					{
 						// selectNext is passed as allowWrap, so only a fresh press wraps. With
 						// four toggles and wrapping on, a held right stays at index 3, while a new
@@ -821,9 +820,9 @@ namespace Galnefen
 					Vector3[] corners = new Vector3[4];
 					rt.GetWorldCorners(corners);
 					Vector3 center = Vector3.zero;
-					foreach (var vector3 in corners)
+					foreach (var corner in corners)
 					{
-						center += vector3;
+						center += corner;
 					}
 					center /= 4f;
                     
@@ -870,11 +869,11 @@ namespace Galnefen
 					float dist = otherCenter.x - toggleCenter.x;
 					float delta = Mathf.Abs(otherCenter.y - toggleCenter.y);
 					
-					float ADist = Mathf.Abs(dist);
+					float absDist = Mathf.Abs(dist);
 					
 					// Overlapping centres are logged, and the strict comparisons below record
 					// neither toggle as the other's neighbour.
-					if (ADist == 0 && delta == 0)
+					if (absDist == 0 && delta == 0)
 					{
 						UnityEngine.Debug.LogError("Trying to build grid with overlapping toggles: " + sortedToggles[i].name + " / " + sortedToggles[j].name);
 					}

@@ -57,9 +57,9 @@ public class VoDeck<T>
         return item;
     }
 
-    public void Add(T item, int amnt = 1)
+    public void Add(T item, int amount = 1)
     {
-        for(int i = 0; i < amnt; i++)
+        for(int i = 0; i < amount; i++)
         {
             items.Add(item);
             for(int j = 0; j < randomness; j++)
@@ -77,9 +77,9 @@ public class VoDeck<T>
         }
     }
 
-    public void AddToTop(T item, int amnt = 1)
+    public void AddToTop(T item, int amount = 1)
     {
-        for (int i = 0; i < amnt; i++)
+        for (int i = 0; i < amount; i++)
         {
             // The copies go in at the read index, so the next Draws deal them.
             items.Insert(0, item);
@@ -93,9 +93,9 @@ public class VoDeck<T>
     public void Remove(T item)
     {
         // IndexOf finds the first copy, and one copy is taken from each list.
-        var index = deck.IndexOf(item);
+        var removedAt = deck.IndexOf(item);
 
-        if(index == -1)
+        if(removedAt == -1)
         {
             return;
         }
@@ -103,9 +103,9 @@ public class VoDeck<T>
         items.Remove(item);
         deck.Remove(item);
         // Stepping back keeps index on the same next element after the list shifts left.
-        if (index < this.index)
+        if (removedAt < index)
         {
-            this.index--;
+            index--;
         }
     }
 
@@ -123,9 +123,9 @@ public class VoDeck<T>
             // Picks j from the positions 0 through count that are still unshuffled, then swaps it
             // into position count; a random value of exactly 1 still gives count.
             int j = Mathf.Min((int)Mathf.Floor(UnityEngine.Random.value * (count + 1)), count);
-            T innerValue = deck[count];
+            T last = deck[count];
             deck[count] = deck[j];
-            deck[j] = innerValue;
+            deck[j] = last;
         }
         index = 0;
     }

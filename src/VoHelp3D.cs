@@ -13,7 +13,7 @@ namespace Galnefen
 	public static class VoHelp3D
 	{
 		/// <summary>
-		/// p is a fraction of total path length: for points (0,0,0), (1,0,0), (3,0,0) and p 0.5, rc
+		/// p is a fraction of total path length: for points (0,0,0), (1,0,0), (3,0,0) and p 0.5, remaining
 		/// is 1.5, the first segment uses up 1, and the result lies 0.25 along the second segment
 		/// at (1.5,0,0). The path needs at least one point, and a p of 1 or more returns the last
 		/// point.
@@ -22,19 +22,19 @@ namespace Galnefen
 			if (p == 0) return path[0];
 
 			float sum = 0;
-			float[] l = new float[path.Count-1];
+			float[] segmentLengths = new float[path.Count-1];
 			for (int i = 1; i < path.Count; i++){
-				l[i-1] = (path[i] - path[i-1]).magnitude;
-				sum += l[i-1];
+				segmentLengths[i-1] = (path[i] - path[i-1]).magnitude;
+				sum += segmentLengths[i-1];
 			}
-			float rc = sum*p;
+			float remaining = sum*p;
 			for (int i = 0; i < path.Count-1; i++){
 				// Zero-length segments never pass this test and are skipped.
-				if (l[i] > rc){
-					float q = rc / l[i];
-					return Vector3.Lerp(path[i], path[i+1], q);
+				if (segmentLengths[i] > remaining){
+					float fraction = remaining / segmentLengths[i];
+					return Vector3.Lerp(path[i], path[i+1], fraction);
 				}else{
-					rc -= l[i];
+					remaining -= segmentLengths[i];
 				}
 			}
 

@@ -400,25 +400,25 @@ namespace Galnefen.SaveSystem
 			return Path.GetFileNameWithoutExtension(filePath);
 		}
 
-		private static string GetSanitizedSaveName(string fileName)
+		private static string GetSanitizedSaveName(string saveName)
 		{
 			// Make this all lower case, remove whitespace, replace it with hyphens,
 			// then remove any non-[0-9A-Za-z-] characters, then remove leading and
 			// trailing hyphens
-			string string1 = whitespaceRegex.Replace(fileName.Trim(), "-");
+			string hyphenated = whitespaceRegex.Replace(saveName.Trim(), "-");
 			// Trace for "  Hi There!! ": trimmed and hyphenated to "Hi-There!!", stripped to
 			// "Hi-There", then lowered to "hi-there". Cutting to 32 characters happens before the
 			// hyphen trim, so the result can be shorter than 32.
-			string string2 = alphanumericAndHyphensRegex.Replace(string1, "");
+			string sanitized = alphanumericAndHyphensRegex.Replace(hyphenated, "");
 
-			if (string2.Length > 32)
+			if (sanitized.Length > 32)
 			{
-				string2 = string2.Substring(0, 32);
+				sanitized = sanitized.Substring(0, 32);
 			}
 
-			string2 = string2.Trim(new[] { '-' });
+			sanitized = sanitized.Trim(new[] { '-' });
 
-			return string2.ToLower();
+			return sanitized.ToLower();
 		}
 
 		private static string GenerateGuid()
