@@ -38,24 +38,19 @@ namespace Galnefen.SaveSystem
 
 		private static async Task<string> ReadFile(string filePath)
 		{
-			StreamReader reader = null;
-			string json = null;
 			// A missing file or folder raises FileNotFoundException or DirectoryNotFoundException
 			// here, which GetLocalSave maps to SaveDoesNotExistException.
-			using (reader = new StreamReader(filePath))
+			using (StreamReader reader = new StreamReader(filePath))
 			{
-				json = reader.ReadToEnd();
+				return reader.ReadToEnd();
 			}
-
-			return json;
 		}
 
 		private static async Task SaveFile(string filePath, string fileContents)
 		{
-			StreamWriter writer = null;
 			// StreamWriter on a path replaces any existing file, which is how PersistSaveLocally
 			// overwrites; WriteLine adds a trailing line break after the JSON.
-			using (writer = new StreamWriter(filePath))
+			using (StreamWriter writer = new StreamWriter(filePath))
 			{
 				writer.WriteLine(fileContents);
 			}
