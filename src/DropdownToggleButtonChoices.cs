@@ -75,7 +75,7 @@ namespace Galnefen
 
       if(maxSafetyLoop <= 0)
       {
-        Debug.LogError("ButtonToggleGroup infinite loop!", this);
+        Debug.LogError("ToggleButtonGroup infinite loop!", this);
       }
 
       //---

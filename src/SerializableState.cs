@@ -205,7 +205,7 @@ namespace Galnefen
             }
             catch
             {
-                Debug.LogError("SaveDictionary: Cannot parse dictionary string '" + key + "'");
+                Debug.LogError("SerializableState: Cannot parse dictionary string '" + key + "'");
             }
 
             childState = GetState(childStateName);

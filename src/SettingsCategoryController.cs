@@ -22,7 +22,7 @@ namespace Galnefen
 		public string resetPromptHeader = "Reset to Defaults";
 		public string resetPromptContent = "Are you sure you want to reset this category to its default settings? This will discard your changes.";
 
-		[Tooltip("The key in the main SettingsState that references this category's child SettingState")]
+		[Tooltip("The key in the main SettingsState that references this category's child SettingsState")]
 		public string categoryKey;
 
 		/// <summary>

@@ -597,7 +597,7 @@ namespace Galnefen
 		{
 			if (dir == 0)
 			{
-				UnityEngine.Debug.LogError("ButtonList: Next Button Index Direction cannot be Zero", this);
+				UnityEngine.Debug.LogError("ToggleButtonGroup: Next Button Index Direction cannot be Zero", this);
 			}
 
 			int newIndex = selectedIndex + dir;
