@@ -23,7 +23,7 @@ namespace Galnefen.SaveSystem
 		/// All saves live directly in this one folder, and GetAllLocalSaveIds treats every file in
 		/// it as a save.
 		/// </summary>
-		private static readonly string unityLocalSaveFilePath = Application.persistentDataPath + "/Saves";
+		private static readonly string unityLocalSaveFolderPath = Application.persistentDataPath + "/Saves";
 		private static readonly Regex whitespaceRegex = new Regex("\\s+");
 		private static readonly Regex alphanumericAndHyphensRegex = new Regex("[^A-Za-z0-9-]");
 
@@ -361,7 +361,7 @@ namespace Galnefen.SaveSystem
 			{
 				List<string> saveIds = new List<string>();
 
-				string[] filePaths = await GetAllFilePathsInDirectory(unityLocalSaveFilePath);
+				string[] filePaths = await GetAllFilePathsInDirectory(unityLocalSaveFolderPath);
 
 				foreach (string filePath in filePaths)
 				{
@@ -381,7 +381,7 @@ namespace Galnefen.SaveSystem
 		private static string GetLocalSaveFilePath(string saveId)
 		{
 			// A null ID maps to the file no-save-id.json instead of throwing.
-			return $"{unityLocalSaveFilePath}/{saveId ?? "no-save-id"}.json";
+			return $"{unityLocalSaveFolderPath}/{saveId ?? "no-save-id"}.json";
 		}
 
 		private static string GetLocalSaveFilePath<T>(T save) where T : VoSave, new()
